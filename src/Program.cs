@@ -1,0 +1,135 @@
+using System;
+using System.Windows.Forms;
+using System.IO;
+using PelmeNex.Properties;
+using PelmeNex.Helpers;
+using System.Threading;
+
+namespace PelmeNex
+{
+    class Product
+    {
+        public string _Name;
+        public string _Path;
+
+        public Product(string name, string path)
+        {
+            _Name = name;
+            _Path = path;
+        }
+
+        public string Name
+        {
+            get
+            {
+                return _Name;
+            }
+            set
+            {
+                _Name = value;
+            }
+        }
+
+        public string Path
+        {
+            get
+            {
+                return _Path;
+            }
+            set
+            {
+                _Path = value;
+            }
+        }
+    }
+    static class Program
+    {
+        static Mutex mutex;
+
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            try
+            {
+                Application.EnableVisualStyles();
+                Application.SetCompatibleTextRenderingDefault(false);
+                SplashForm.ShowSplashScreen();
+
+                SetupApp();
+
+                ConfigEditorServer.Start(Globals.cePort);
+
+                StartEditor();
+            }
+            catch (Exception e)
+            {
+                SplashForm.CloseForm();
+                if(e.Message != "dll")
+                {
+                    MessageBox.Show("Error: " + e.Message.ToString());
+                }
+            }
+        }
+
+        static void OnProcessExit(object sender, EventArgs e)
+        {
+            ConfigEditorServer.Stop();
+        }
+
+        static void StartEditor()
+        {
+            try
+            {
+                Application.Run(new ConfigurationEditor($@"http://127.0.0.1:{Globals.cePort.ToString()}"));
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show("Exception: " + e.Message);
+                Environment.Exit(-1);
+            }
+
+        }
+
+        static void SetupApp()
+        {
+            bool createdNew;
+            mutex = new Mutex(true, @"Global\eConfigEditor", out createdNew);
+            if (!createdNew) { return; }
+
+            if (Permissions.CheckAccess(AppDomain.CurrentDomain.BaseDirectory) == false)
+            {
+                Console.WriteLine("Write access currently disabled to " + AppDomain.CurrentDomain.BaseDirectory);
+                if (Permissions.IsAdministrator() == false)
+                {
+                    MessageBox.Show("The SOLVEREN Configuration Editor would like to update its components. Please press OK when prompted to run permsfix.exe to update and apply the patch.");
+                }
+                Permissions.GrantAccess(AppDomain.CurrentDomain.BaseDirectory);
+            }
+
+            if (Environment.Is64BitProcess)
+            {
+                File.WriteAllBytes("ecfg.dll", Resources.eConfigEditor64);
+                File.WriteAllBytes("updater.dll", Resources.updater64);
+            }
+            else
+            {
+                File.WriteAllBytes("ecfg.dll", Resources.eConfigEditor32);
+                File.WriteAllBytes("updater.dll", Resources.updater32);
+            }
+
+
+            if (!System.IO.Directory.Exists(Globals.ModulesDirectory))
+            {
+                System.IO.Directory.CreateDirectory(Globals.ModulesDirectory);
+            }
+
+            if (!System.IO.Directory.Exists(Globals.UpdaterDirectory))
+            {
+                System.IO.Directory.CreateDirectory(Globals.UpdaterDirectory);
+            }
+        }
+    }
+}
