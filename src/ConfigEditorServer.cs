@@ -18,9 +18,9 @@ namespace PelmeNex {
                 SplashForm.UpdateText += "Initializing configuration editor service..." + Environment.NewLine;
                 // Initialize must run before Update and Start, and Stop calls Deinitialize after
                 // stopping.
-                eConfigEditor.Initialize("", port, null, 0);
+                eConfigEditor.Initialize("", port, null, IntPtr.Zero);
                 SplashForm.UpdateText += "Checking for configuration editor updates..." + Environment.NewLine;
-                eConfigEditor.Update(0, 0);
+                eConfigEditor.Update(IntPtr.Zero, IntPtr.Zero);
                 SplashForm.UpdateText += "Configuration editor update complete." + Environment.NewLine;
                 eConfigEditor.Start();
                 SplashForm.UpdateText += "Loading UI..." + Environment.NewLine;

@@ -45,7 +45,7 @@ namespace PelmeNex
                 else if (XExtensions.isValidXml(decodedConfig)) // check if xml
                 {
                     // convert base64 encoded config file to ermm json
-                    StringBuilder policyStr = eConfigEditor.ConvertConfigToPolicy(sProduct, decodedConfig);
+                    string policyStr = eConfigEditor.ConvertConfigToPolicy(sProduct, decodedConfig);
 
                     if (policyStr != null)
                     {

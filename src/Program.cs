@@ -52,6 +52,7 @@ namespace PelmeNex
         [STAThread]
         static void Main()
         {
+            AppDomain.CurrentDomain.ProcessExit += OnProcessExit;
             try
             {
                 Application.EnableVisualStyles();

@@ -25,15 +25,19 @@ namespace PelmeNex
             set
             {
                 if (m_Form == null) return;
-                // First() throws when no SplashForm is open, so the null check never fails; the
-                // text is set only while one is open.
-                if (((SplashForm)Application.OpenForms.OfType<SplashForm>().First()) != null)
+                // The text is set only while a SplashForm is open.
+                if (((SplashForm)Application.OpenForms.OfType<SplashForm>().FirstOrDefault()) != null)
                 {
                     ((SplashForm)Application.OpenForms.OfType<SplashForm>().First()).lblInfo.Text = value;
                     ((SplashForm)Application.OpenForms.OfType<SplashForm>().First()).lblInfo.Refresh();
                     ((SplashForm)Application.OpenForms.OfType<SplashForm>().First()).lblInfo.Show();
                 }
             }
+        }
+        public static void ShowSplashScreen()
+        {
+            new SplashForm().Show();
+            Application.DoEvents();
         }
         public static void CloseForm()
         {

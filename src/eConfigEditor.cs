@@ -94,7 +94,7 @@ namespace PelmeNex
         ///<param name="transaction">A specific configuration transaction. Specify <b>zero</b> to use the default transaction.</param>
         ///<returns>An XML string containing the filtered configuration. The string must be freed by the calling code.</returns>
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "Export")]
-        public static extern StringBuilder Export(UInt64 transaction);
+        public static extern string Export(UInt64 transaction);
 
         ///<summary>
         ///The Import method imports an unfiltered configuration.
@@ -147,7 +147,7 @@ namespace PelmeNex
         /// <param name="xml">A string containing a valid XML configuration.</param>
         /// <returns>The policy as a base64 encoded JSON string. The string must be freed by the calling code.</returns> 
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "ConvertConfigToPolicy")]
-        public static extern StringBuilder ConvertConfigToPolicy([MarshalAs(UnmanagedType.LPStr)] string product, [MarshalAs(UnmanagedType.LPStr)] string xml);
+        public static extern string ConvertConfigToPolicy([MarshalAs(UnmanagedType.LPStr)] string product, [MarshalAs(UnmanagedType.LPStr)] string xml);
 
         ///<summary> 
         /// The CreateTransactionFromPolicy method creates a new transaction from a policy.

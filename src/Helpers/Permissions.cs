@@ -34,7 +34,15 @@ namespace PelmeNex.Helpers
         internal static bool CheckAccess(string fullPath)
         {
             DirectoryInfo info = new DirectoryInfo(fullPath);
-            AuthorizationRuleCollection collection = info.GetAccessControl().GetAccessRules(true, true, typeof(NTAccount));
+            AuthorizationRuleCollection collection;
+            try
+            {
+                collection = info.GetAccessControl().GetAccessRules(true, true, typeof(NTAccount));
+            }
+            catch (PlatformNotSupportedException)
+            {
+                return true;
+            }
             IdentityReference everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null).Translate(typeof(NTAccount));
             foreach (AuthorizationRule rule in collection)
             {
