@@ -52,13 +52,13 @@ namespace PelmeNex
 
         internal void OpenFile(string path)
         {
-            LoadConfiguration(File.ReadAllText(path));
+            LoadConfiguration(File.ReadAllText(path).Trim());
         }
 
         internal void MergeFile(string path)
         {
             string current = Converters.ConvertConfigurationToB64Policy(SelectedProduct.Path, eConfigEditor.Export(0));
-            LoadConfiguration(Converters.MergeB64Policies(current, File.ReadAllText(path)));
+            LoadConfiguration(Converters.MergeB64Policies(current, File.ReadAllText(path).Trim()));
         }
 
         internal void SaveFile(string path)

@@ -20,7 +20,7 @@ namespace PelmeNex.Tests
         private string Write(string name, string text)
         {
             string path = Path.Combine(folder, name);
-            File.WriteAllText(path, text);
+            File.WriteAllText(path, text + Environment.NewLine);
             return path;
         }
 
