@@ -40,7 +40,7 @@ namespace PelmeNex
 
                 if (JExtensions.isValidJson(decodedConfig)) // check if its actually a policy already
                 {
-                    return base64Configuration;
+                    return Convert.ToBase64String(Encoding.UTF8.GetBytes(decodedConfig));
                 }
                 else if (XExtensions.isValidXml(decodedConfig)) // check if xml
                 {
@@ -76,7 +76,7 @@ namespace PelmeNex
 
                 if (XExtensions.isValidXml(decodedPolicy))
                 {
-                    return base64Policy;
+                    return Convert.ToBase64String(Encoding.UTF8.GetBytes(decodedPolicy));
                 }
                 else if (JExtensions.isValidJson(decodedPolicy)) // check if json
                 {

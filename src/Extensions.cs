@@ -99,7 +99,7 @@ namespace PelmeNex
             List<string> pathValues = NameValuesPath.TrimStart(Convert.ToChar("/")).Split(Convert.ToChar("/")).ToList();
             if (pathValues != null && NameValuesPath != "" && pathValues.Count >= 1)
             {
-                XElement elem = Haystack.Elements().Where(att => att.Attribute("NAME").Value == pathValues[0]).FirstOrDefault();
+                XElement elem = Haystack.Elements().Where(att => (string)att.Attribute("NAME") == pathValues[0]).FirstOrDefault();
 
                 if (elem != null)
                 {

@@ -98,7 +98,7 @@ namespace PelmeNex
         {
             bool createdNew;
             mutex = new Mutex(true, @"Global\eConfigEditor", out createdNew);
-            if (!createdNew) { return; }
+            if (!createdNew) { throw new Exception("The SOLVEREN Configuration Editor is already running."); }
 
             if (Permissions.CheckAccess(AppDomain.CurrentDomain.BaseDirectory) == false)
             {
@@ -112,24 +112,24 @@ namespace PelmeNex
 
             if (Environment.Is64BitProcess)
             {
-                File.WriteAllBytes("ecfg.dll", Resources.eConfigEditor64);
-                File.WriteAllBytes("updater.dll", Resources.updater64);
+                File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ecfg.dll"), Resources.eConfigEditor64);
+                File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updater.dll"), Resources.updater64);
             }
             else
             {
-                File.WriteAllBytes("ecfg.dll", Resources.eConfigEditor32);
-                File.WriteAllBytes("updater.dll", Resources.updater32);
+                File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ecfg.dll"), Resources.eConfigEditor32);
+                File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updater.dll"), Resources.updater32);
             }
 
 
-            if (!System.IO.Directory.Exists(Globals.ModulesDirectory))
+            if (!System.IO.Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.ModulesDirectory)))
             {
-                System.IO.Directory.CreateDirectory(Globals.ModulesDirectory);
+                System.IO.Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.ModulesDirectory));
             }
 
-            if (!System.IO.Directory.Exists(Globals.UpdaterDirectory))
+            if (!System.IO.Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.UpdaterDirectory)))
             {
-                System.IO.Directory.CreateDirectory(Globals.UpdaterDirectory);
+                System.IO.Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.UpdaterDirectory));
             }
         }
     }

@@ -92,9 +92,14 @@ namespace PelmeNex
         ///The Export method exports a filtered configuration.
         /// </summary>
         ///<param name="transaction">A specific configuration transaction. Specify <b>zero</b> to use the default transaction.</param>
-        ///<returns>An XML string containing the filtered configuration. The string must be freed by the calling code.</returns>
+        ///<returns>An XML string containing the filtered configuration. The native string is freed once it has been read.</returns>
+        public static string Export(UInt64 transaction)
+        {
+            return ReadAndFree(ExportPointer(transaction));
+        }
+
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "Export")]
-        public static extern string Export(UInt64 transaction);
+        private static extern IntPtr ExportPointer(UInt64 transaction);
 
         ///<summary>
         ///The Import method imports an unfiltered configuration.
@@ -112,6 +117,16 @@ namespace PelmeNex
         ///<param name="data">A pointer returned by an eConfigEditor or HTTP callback.</param>
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "Free")]
         public static extern void Free(IntPtr data);
+
+        private static string ReadAndFree(IntPtr data)
+        {
+            string text = Marshal.PtrToStringAnsi(data);
+            if (data != IntPtr.Zero)
+            {
+                Free(data);
+            }
+            return text;
+        }
 
         ///<summary> 
         /// The MergePolicies method merges two existing policies. 
@@ -136,18 +151,28 @@ namespace PelmeNex
         /// The ExportPolicy method exports the filtered configuration as a policy. 
         /// </summary> 
         /// <param name="transaction">The transaction to export.</param>
-        /// <returns>The policy as a JSON encoded string. The string must be freed by the calling code.</returns> 
+        /// <returns>The policy as a JSON encoded string. The native string is freed once it has been read.</returns> 
+        public static string ExportPolicy(UInt64 transaction)
+        {
+            return ReadAndFree(ExportPolicyPointer(transaction));
+        }
+
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "ExportPolicy")]
-        public static extern StringBuilder ExportPolicy([MarshalAs(UnmanagedType.U8)] UInt64 transaction);
+        private static extern IntPtr ExportPolicyPointer([MarshalAs(UnmanagedType.U8)] UInt64 transaction);
 
         ///<summary> 
         /// The ConvertConfigToPolicy method converts an XML representation of a configuration to a policy. 
         /// </summary> 
         /// <param name="product">A string containing an SOLVEREN product.</param>
         /// <param name="xml">A string containing a valid XML configuration.</param>
-        /// <returns>The policy as a base64 encoded JSON string. The string must be freed by the calling code.</returns> 
+        /// <returns>The policy as a base64 encoded JSON string. The native string is freed once it has been read.</returns> 
+        public static string ConvertConfigToPolicy(string product, string xml)
+        {
+            return ReadAndFree(ConvertConfigToPolicyPointer(product, xml));
+        }
+
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, EntryPoint = "ConvertConfigToPolicy")]
-        public static extern string ConvertConfigToPolicy([MarshalAs(UnmanagedType.LPStr)] string product, [MarshalAs(UnmanagedType.LPStr)] string xml);
+        private static extern IntPtr ConvertConfigToPolicyPointer([MarshalAs(UnmanagedType.LPStr)] string product, [MarshalAs(UnmanagedType.LPStr)] string xml);
 
         ///<summary> 
         /// The CreateTransactionFromPolicy method creates a new transaction from a policy.

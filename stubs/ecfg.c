@@ -1,7 +1,8 @@
 /* Stand-in for the native configuration editor library ecfg.dll, written from its callers in
    src/eConfigEditor.cs: an HTTP server on 127.0.0.1 that shows the default transaction's
    configuration, the transactions, and the conversions between configurations (XML) and
-   policies (JSON, passed base64). */
+   policies (JSON, passed base64). An empty root path stands for the library's own folder. */
+#define _GNU_SOURCE
 #include <dlfcn.h>
 #include <pthread.h>
 #include <stdint.h>
@@ -250,6 +251,7 @@ static enum MHD_Result answer(void *context, struct MHD_Connection *connection, 
 int Initialize(const char *rootPath, uint16_t port, void *httpCallback, void *httpContext)
 {
     struct sockaddr_in address = { 0 };
+    Dl_info self;
     if (port)
     {
         address.sin_family = AF_INET;
@@ -260,7 +262,12 @@ int Initialize(const char *rootPath, uint16_t port, void *httpCallback, void *ht
         if (!server)
             return 0;
     }
-    root = strdup(rootPath && *rootPath ? rootPath : ".");
+    if (rootPath && *rootPath)
+        root = strdup(rootPath);
+    else if (dladdr((void *)Initialize, &self) && strrchr(self.dli_fname, '/'))
+        root = strndup(self.dli_fname, strrchr(self.dli_fname, '/') - self.dli_fname);
+    else
+        root = strdup(".");
     transactions = malloc(sizeof *transactions);
     transactions[0] = new_configuration();
     count = 1;
@@ -320,6 +327,11 @@ void Stop(int force)
 char *Export(uint64_t transaction)
 {
     return dump(transaction);
+}
+
+void Free(void *data)
+{
+    free(data);
 }
 
 int Import(uint64_t transaction, const uint16_t *xml)

@@ -37,6 +37,7 @@ namespace PelmeNex.Tests
             Assert.Equal("/SOLVEREN/ITEM[2]/NODE[2]", XExtensions.GetElementPathByNameValuesPath("/b/d", Configuration));
             Assert.Equal("/SOLVEREN", XExtensions.GetElementPathByNameValuesPath("", Configuration));
             Assert.Null(XExtensions.GetElementPathByNameValuesPath("b/x", Configuration));
+            Assert.Equal("/SOLVEREN/ITEM[2]", XExtensions.GetElementPathByNameValuesPath("a", XElement.Parse("<SOLVEREN><ITEM/><ITEM NAME=\"a\"/></SOLVEREN>")));
         }
 
         [Fact]

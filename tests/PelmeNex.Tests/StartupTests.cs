@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using Xunit;
 
 namespace PelmeNex.Tests
@@ -14,8 +16,9 @@ namespace PelmeNex.Tests
                 "Checking for configuration editor updates...\n" +
                 "Configuration editor update complete.\n" +
                 "Loading UI...\n", SplashForm.UpdateText.Replace("\r", ""));
-            Assert.True(File.Exists("ecfg.dll"));
-            Assert.True(File.Exists("updater.dll"));
+            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ecfg.dll")));
+            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updater.dll")));
+            Assert.False(File.Exists(Path.Combine(ProgramFixture.LaunchFolder, "ecfg.dll")));
             using (WebClient client = new WebClient())
             {
                 Assert.Contains("<title>SOLVEREN Configuration Editor</title>", client.DownloadString(ProgramFixture.Url));
@@ -29,6 +32,13 @@ namespace PelmeNex.Tests
                     ConfigEditorServer.Start(ProgramFixture.Port);
                 }
             }
+        }
+
+        [Fact]
+        public void ASecondInstanceIsRefused()
+        {
+            Exception e = Assert.Throws<TargetInvocationException>(() => ProgramFixture.SetupApp.Invoke(null, null));
+            Assert.Contains("already running", e.InnerException.Message);
         }
     }
 }
