@@ -1,15 +1,17 @@
 using System;
 using System.Diagnostics;
 using System.Windows.Forms;
-namespace PelmeNex {
-    static class ConfigEditorServer {
+namespace PelmeNex
+{
+    static class ConfigEditorServer
+    {
         internal static void Stop()
         {
             eConfigEditor.Stop(false);
             eConfigEditor.Deinitialize();
         }
-        
-        internal static void Start(ushort port = 8082)
+
+        internal static void Start(ushort port = Globals.cePort)
         {
             try
             {
@@ -41,10 +43,10 @@ namespace PelmeNex {
                 }
                 else
                 {
-                // Other failures are rethrown with the original message embedded; the original
-                // exception is not kept as inner.
-                throw new Exception("An error occurred while attempting to load the SOLVEREN Configuration Editor. Please visit our online help for suggestions to troubleshoot this issue. (Exception: " + e.Message + ")");
-            }
+                    // Other failures are rethrown with the original message embedded; the original
+                    // exception is not kept as inner.
+                    throw new Exception("An error occurred while attempting to load the SOLVEREN Configuration Editor. Please visit our online help for suggestions to troubleshoot this issue. (Exception: " + e.Message + ")");
+                }
             }
         }
     }
