@@ -49,7 +49,7 @@ namespace PelmeNex
 
                     if (policyStr != null)
                     {
-                        returnPolicy = policyStr.ToString();
+                        returnPolicy = policyStr;
                     }
                 }
             }

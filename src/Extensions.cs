@@ -14,7 +14,7 @@ namespace PelmeNex
             {
                 try
                 {
-                    var token = JToken.Parse(json);
+                    JToken.Parse(json);
                     return true;
                 }
                 catch
@@ -96,7 +96,7 @@ namespace PelmeNex
         }
         public static string GetElementPathByNameValuesPath(string NameValuesPath, XElement Haystack)
         {
-            List<string> pathValues = NameValuesPath.TrimStart(Convert.ToChar("/")).Split(Convert.ToChar("/")).ToList();
+            List<string> pathValues = NameValuesPath.TrimStart('/').Split('/').ToList();
             if (pathValues != null && NameValuesPath != "" && pathValues.Count >= 1)
             {
                 XElement elem = Haystack.Elements().Where(att => (string)att.Attribute("NAME") == pathValues[0]).FirstOrDefault();

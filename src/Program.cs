@@ -70,7 +70,7 @@ namespace PelmeNex
                 SplashForm.CloseForm();
                 if(e.Message != "dll")
                 {
-                    MessageBox.Show("Error: " + e.Message.ToString());
+                    MessageBox.Show("Error: " + e.Message);
                 }
             }
         }
@@ -84,7 +84,7 @@ namespace PelmeNex
         {
             try
             {
-                Application.Run(new ConfigurationEditor($@"http://127.0.0.1:{Globals.cePort.ToString()}"));
+                Application.Run(new ConfigurationEditor($@"http://127.0.0.1:{Globals.cePort}"));
             }
             catch (Exception e)
             {
@@ -122,14 +122,14 @@ namespace PelmeNex
             }
 
 
-            if (!System.IO.Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.ModulesDirectory)))
+            if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.ModulesDirectory)))
             {
-                System.IO.Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.ModulesDirectory));
+                Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.ModulesDirectory));
             }
 
-            if (!System.IO.Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.UpdaterDirectory)))
+            if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.UpdaterDirectory)))
             {
-                System.IO.Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.UpdaterDirectory));
+                Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Globals.UpdaterDirectory));
             }
         }
     }

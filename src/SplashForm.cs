@@ -26,11 +26,11 @@ namespace PelmeNex
             {
                 if (m_Form == null) return;
                 // The text is set only while a SplashForm is open.
-                if (((SplashForm)Application.OpenForms.OfType<SplashForm>().FirstOrDefault()) != null)
+                if (Application.OpenForms.OfType<SplashForm>().FirstOrDefault() != null)
                 {
-                    ((SplashForm)Application.OpenForms.OfType<SplashForm>().First()).lblInfo.Text = value;
-                    ((SplashForm)Application.OpenForms.OfType<SplashForm>().First()).lblInfo.Refresh();
-                    ((SplashForm)Application.OpenForms.OfType<SplashForm>().First()).lblInfo.Show();
+                    Application.OpenForms.OfType<SplashForm>().First().lblInfo.Text = value;
+                    Application.OpenForms.OfType<SplashForm>().First().lblInfo.Refresh();
+                    Application.OpenForms.OfType<SplashForm>().First().lblInfo.Show();
                 }
             }
         }
