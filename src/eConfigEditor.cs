@@ -46,7 +46,7 @@ namespace PelmeNex
         public static extern bool IsInitialized();
 
         ///<summary>
-        ///The CheckUpdate method checks for updates to the eConfigEditor's SOLVEREN module  definitions.
+        ///The CheckUpdate method checks for updates to the eConfigEditor's SOLVEREN module definitions.
         /// </summary>
         /// <returns>Indicates an update status.</returns>
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "CheckUpdate")]
@@ -58,7 +58,7 @@ namespace PelmeNex
         /// </summary>
         /// <param name="callbacks">User-defined callback functions for progress monitoring.</param>
         /// <param name="errorCode">The Update method returns the error code of the Updater module in this value.</param>
-        /// <returns>True if the update finished sucessfully, otherwise false.</returns>
+        /// <returns>True if the update finished successfully, otherwise false.</returns>
         [DllImport("ecfg.dll", SetLastError = false, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode, EntryPoint = "Update")]
         [return: MarshalAs(UnmanagedType.Bool)]
         public static extern bool Update(
@@ -227,7 +227,7 @@ namespace PelmeNex
         /// no longer applies.</para>
         /// <para>In order to implement a custom alias or proxy to an external web server, the eConfigEditor HTTP callback may return eConfigEditor::HttpStatus::Pass, in which case the data in
         /// <i>buffer</i> is ignored, and the HTTP server will attempt to fill the request from an alias server or proxy, and return the response to the HTTP client. Note that the resource must
-        /// not have been processed by the eConfigEditor callback combined with eConfigEditor::HttpStatus::Passd. No further action is required from the application, and no additional buffer
+        /// not have been processed by the eConfigEditor callback combined with eConfigEditor::HttpStatus::Pass. No further action is required from the application, and no additional buffer
         /// space is required.
         /// </para>
         /// <para>If the eConfigEditor callback returns eConfigEditor::HttpStatus::InsufficientBuffer, <i>actualBufferSize</i> must be set before the return to indicate the actual space required.</para>
@@ -252,9 +252,9 @@ namespace PelmeNex
             [MarshalAs(UnmanagedType.SysUInt)]
             public UIntPtr actualBufferSize;
 
-            //<summary>
-            //The type of the content data to tell the Solveren web server.
-            //</summary>
+            ///<summary>
+            ///The type of the content data to tell the Solveren web server.
+            ///</summary>
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 256)]
             public string contentType;
         };
