@@ -73,7 +73,7 @@ namespace PelmeNex
             Func<XElement, string> relativeXPath = e =>
             {
                 int index = e.IndexPosition();
-                string name = ((string)e.Attribute("NAME")) == null ? "" : ((string)e.Attribute("NAME"));
+                string name = (string)e.Attribute("NAME") ?? "";
 
                 // if the element is the root, no index is required
 

@@ -84,7 +84,7 @@ namespace PelmeNex
         {
             try
             {
-                Application.Run(new ConfigurationEditor($@"http://127.0.0.1:{Globals.cePort}"));
+                Application.Run(new ConfigurationEditor($"http://127.0.0.1:{Globals.cePort}"));
             }
             catch (Exception e)
             {
